@@ -141,9 +141,18 @@ namespace UsbKeyUpdater
 			
 			public MakeApiRequestAsyncCompleteDelegate<ResponseType> CompleteCallback;
 			
+			SynchronizationContext m_oContext;
+			
 			public MakeApiRequestAsyncState()
 			{
 				AsyncHandle = new AsyncHandle();
+				m_oContext = SynchronizationContext.Current;
+			}
+			
+			//hands the response from the worker thread to the form's thread
+			public void InvokeRequestAsyncCompleteCallback(ApiResponse<ResponseType> Response)
+			{
+				m_oContext.Post(delegate { Form.MakeApiRequestAsyncCompleteCallback<ResponseType>(this, Response); }, null);
 			}
 		}
 		
@@ -196,6 +205,9 @@ namespace UsbKeyUpdater
 			m_oEnvironmentProduction = new ServerEnvironment("https://www.vendor.example/", true);
 			m_oEnvironmentDevelopmentStl1 = new ServerEnvironment("https://devserver.example/vendor/", false);
 			m_oCurrentEnvironment = m_oEnvironmentProduction;
+			
+			string sServerUrl = System.Configuration.ConfigurationManager.AppSettings["ServerUrl"];
+			if (!string.IsNullOrEmpty(sServerUrl)) { m_oCurrentEnvironment = new ServerEnvironment(sServerUrl, false); }
 			
 			//This call is required by the designer.
 			InitializeComponent();

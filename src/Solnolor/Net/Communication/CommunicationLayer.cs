@@ -4,7 +4,7 @@ namespace Solnolor.Net.Communication
 {
     internal partial class CommunicationLayer
     {
-        HID.HIDDeviceManager KeyManager = new HID.HIDDeviceManager();
+        internal HID.HIDDeviceManager KeyManager = new HID.HIDDeviceManager();
 
         #region Help of Data processing
         /**

@@ -169,7 +169,7 @@ namespace Solnolor.Net.Protocol
             channel = dataBuff[offset++];
             chnerror = dataBuff[offset++];
             cmdError = dataBuff[offset++];
-            Array.Copy(dataBuff, 0, data, 0, data.Length);
+            Array.Copy(dataBuff, offset, data, 0, data.Length);
             offset += data.Length;
             rnd = BitConverter.ToUInt16(dataBuff, offset);
             offset += 2;
@@ -218,5 +218,10 @@ namespace Solnolor.Net.Protocol
     internal class Protocol
     {
 
+    }
+
+    internal enum enmChannelType : byte
+    {
+        Diagnosis = 0
     }
 }
