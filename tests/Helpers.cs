@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -77,10 +78,25 @@ namespace UsbKeyUpdater.Tests
 		/// <summary>The text of each dialog shown.</summary>
 		public readonly List<string> Dialogs = new List<string>();
 
+		static readonly BlockingCollection<Action> s_oWork = new BlockingCollection<Action>();
+
+		/// <summary>
+		/// All forms live on one thread, as in the program: WinForms under Mono hands posted work to the thread that
+		/// made its first form.
+		/// </summary>
+		static FormDriver()
+		{
+			Thread oThread = new Thread(() => { foreach (Action oWork in s_oWork.GetConsumingEnumerable()) { oWork(); } });
+			oThread.IsBackground = true;
+			oThread.SetApartmentState(ApartmentState.STA);
+			oThread.Start();
+		}
+
 		public static void Run(Action<FormDriver> Test)
 		{
 			Exception oError = null;
-			Thread oThread = new Thread(() => {
+			ManualResetEvent oDone = new ManualResetEvent(false);
+			s_oWork.Add(() => {
 				FormDriver oDriver = new FormDriver();
 				System.Windows.Forms.Timer oTimer = new System.Windows.Forms.Timer { Interval = 50 };
 				oTimer.Tick += oDriver.AnswerDialogs;
@@ -95,11 +111,10 @@ namespace UsbKeyUpdater.Tests
 					oDriver.WaitFor(() => oDriver.Get<IList>("m_oAsyncHandles").Count == 0);
 					oTimer.Dispose();
 					oDriver.Form.Dispose();
+					oDone.Set();
 				}
 			});
-			oThread.SetApartmentState(ApartmentState.STA);
-			oThread.Start();
-			oThread.Join();
+			oDone.WaitOne();
 			if (oError != null) { ExceptionDispatchInfo.Capture(oError).Throw(); }
 		}
 
