@@ -13,7 +13,7 @@ mkdir -p "$SOLNOLOR_KEYS"
 [ -f "$RECORDS" ] || echo '{}' > "$RECORDS"
 
 make -s -C stubs
-dotnet build src/UsbKeyUpdater -c Release -o build/app -v q -nologo
+dotnet build src/UsbKeyUpdater -c Release -o build/app -nologo -clp:ErrorsOnly
 cp stubs/Solnolor.Net.dll.config stubs/libsolnolorkey.so build/app/
 sed -i "s#key=\"ServerUrl\" value=\"[^\"]*\"#key=\"ServerUrl\" value=\"http://127.0.0.1:$PORT/\"#" build/app/UsbKeyUpdater.exe.config
 
