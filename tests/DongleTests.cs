@@ -33,10 +33,7 @@ namespace UsbKeyUpdater.Tests
 		{
 			using (Keys oKeys = new Keys()) {
 				oKeys.Plug("key", Pin, 1001);
-				FormDriver.Run(d => {
-					d.AssertMessage(Message);
-					d.Answers.Enqueue("Cancel");
-				});
+				FormDriver.Run(d => d.AssertMessage(Message));
 			}
 		}
 

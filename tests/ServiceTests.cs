@@ -158,14 +158,9 @@ namespace UsbKeyUpdater.Tests
 					Assert.True(d.Form.IsDisposed);
 				});
 			}
-			Assert.True(SpinWaitFile(sOpened));
+			Assert.True(System.Threading.SpinWait.SpinUntil(() => File.Exists(sOpened) && File.ReadAllText(sOpened).Length > 0, 5000));
 			Assert.EndsWith("/" + sUrl, File.ReadAllText(sOpened).Trim());
 			Directory.Delete(sBrowser, true);
-		}
-
-		static bool SpinWaitFile(string Path)
-		{
-			return System.Threading.SpinWait.SpinUntil(() => File.Exists(Path) && File.ReadAllText(Path).Length > 0, 5000);
 		}
 	}
 }
