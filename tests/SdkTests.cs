@@ -36,6 +36,7 @@ namespace UsbKeyUpdater.Tests
 			Data.CopyTo(bResponse, 3);
 			bResponse[43] = Frame[42];
 			bResponse[44] = Frame[43];
+			bResponse[45] = CommunicationLayer.SolnoLor_STD_Crc_Check(bResponse);
 			return bResponse;
 		}
 
@@ -69,6 +70,11 @@ namespace UsbKeyUpdater.Tests
 				Assert.Equal(5, oLayer.Protocol_SecExchange(lKey, (enmAppCommand) 0x7F, 0, Request(), null));
 				Assert.Equal(ErrorCode.E_Chip_Invalid_Command, ErrorCodeHandler.LastError);
 
+				Thread oOwner = new Thread(() => MutexLock.Lock());
+				oOwner.Start();
+				oOwner.Join();
+				Assert.Equal(0, oLayer.Protocol_SecExchange(lKey, enmAppCommand.ReadMemory, 0, Request(0xE0, 0x01, 4), null));
+
 				long lLocked = -1;
 				Thread oOther = new Thread(() => { lLocked = MutexLock.Lock(); MutexLock.UnLock(); });
 				oOther.Start();
@@ -89,13 +95,13 @@ namespace UsbKeyUpdater.Tests
 				byte[] bResponse = new byte[KeyDefinition.HID_REPORT_FRAME + 6];
 				DataUnitReceive oReceive = new DataUnitReceive();
 
-				bFrame[bFrame.Length - 1] = (byte) (oLayer.SolnoLor_STD_Crc_Check(bFrame) ^ 0xFF);
+				bFrame[bFrame.Length - 1] = (byte) (CommunicationLayer.SolnoLor_STD_Crc_Check(bFrame) ^ 0xFF);
 				Assert.Equal(0, oLayer.KeyManager.HID_SendCommand(lKey, bFrame, ref bResponse, 0));
 				oReceive.ParseResponse(enmChannelType.Diagnosis, bResponse);
 				Assert.Equal(5, oSend.ValidateResponse(oReceive));
 				Assert.Equal(ErrorCode.E_Chip_BCC, ErrorCodeHandler.LastError);
 
-				bFrame[bFrame.Length - 1] = oLayer.SolnoLor_STD_Crc_Check(bFrame);
+				bFrame[bFrame.Length - 1] = CommunicationLayer.SolnoLor_STD_Crc_Check(bFrame);
 				oLayer.KeyManager.HID_SendCommand(lKey, bFrame, ref bResponse, 0);
 				oReceive.ParseResponse(enmChannelType.Diagnosis, bResponse);
 				Assert.Equal(0, oSend.ValidateResponse(oReceive));

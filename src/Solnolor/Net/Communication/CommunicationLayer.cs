@@ -11,7 +11,7 @@ namespace Solnolor.Net.Communication
          * The checksum of the certain buffer.
          * The checksum = 	ByteXORing(0,23)
          */ 
-        internal Byte SolnoLor_STD_Crc_Check(byte[] frc)
+        internal static Byte SolnoLor_STD_Crc_Check(byte[] frc)
         {
             int l;
             Byte crc = 0;

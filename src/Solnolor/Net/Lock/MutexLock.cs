@@ -41,6 +41,10 @@ namespace Solnolor.Net.Lock
                     return 1;
                 }
             }
+            catch(AbandonedMutexException)
+            {
+                return 0; // the owner ended without releasing it; the wait has acquired it all the same
+            }
             catch(Exception e)
             {
                 return 2;

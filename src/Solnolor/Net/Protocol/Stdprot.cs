@@ -185,7 +185,7 @@ namespace Solnolor.Net.Protocol
             {
                 return 1;
             }
-            if (BCC != databuff[databuff.Length - 1])
+            if (BCC != Communication.CommunicationLayer.SolnoLor_STD_Crc_Check(databuff))
             {
                 ErrorHandler.ErrorCodeHandler.ErrorHandler_AddError(ErrorHandler.ErrorCode.E_Protocol_Exchange_BCCError);
                 return 2;
