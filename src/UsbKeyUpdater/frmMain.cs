@@ -306,7 +306,9 @@ namespace UsbKeyUpdater
 						m_lDongleStatus = DongleStatusEnum.RetrieveFailed;
 					}
 				} else {
-					if (Response.Response.NeedsToBeActivated) {
+					if (Response.Response == null) {
+						m_lDongleStatus = DongleStatusEnum.RetrieveFailed;
+					} else if (Response.Response.NeedsToBeActivated) {
 						m_lDongleStatus = DongleStatusEnum.NeedsToBeActivated;
 						m_oAvailableActivationMethods = Response.Response.AvailableActivationMethods;
 					} else if (Response.Response.UpdatesAvailable) {
@@ -482,6 +484,8 @@ namespace UsbKeyUpdater
 				} else {
 					m_lDongleStatus = DongleStatusEnum.RetrievePasswordsFailed;
 				}
+			} else if (Response.Response == null) {
+				m_lDongleStatus = DongleStatusEnum.RetrievePasswordsFailed;
 			} else {
 				if (Response.Response.Passwords == null) {
 					WriteDonglePasswords(new string[0]);
