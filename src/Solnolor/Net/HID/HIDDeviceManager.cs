@@ -51,8 +51,7 @@ namespace Solnolor.Net.HID
             }
             catch (Exception e)
             {
-                ApplicationException ee = new ApplicationException("Fail to enum HID devices, WIN32 error code = " + Marshal.GetLastWin32Error(), e);
-                throw ee;
+                throw new ApplicationException("Fail to enum HID devices, WIN32 error code = " + Marshal.GetLastWin32Error(), e);
             }
             finally
             {

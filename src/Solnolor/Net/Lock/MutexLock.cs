@@ -45,7 +45,7 @@ namespace Solnolor.Net.Lock
             {
                 return 0; // the owner ended without releasing it; the wait has acquired it all the same
             }
-            catch(Exception e)
+            catch(Exception)
             {
                 return 2;
             }
@@ -61,7 +61,7 @@ namespace Solnolor.Net.Lock
             {
                 mutex.ReleaseMutex();
             }
-            catch(Exception e)
+            catch(Exception)
             {
                 return 1;
             }

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices.ComTypes;
 using System.Security.Cryptography;
 
 namespace Solnolor.Net.Protocol
@@ -43,8 +42,7 @@ namespace Solnolor.Net.Protocol
             {
                 Array.Copy(cmdData, this.data, cmdData.Length);
             }
-            byte[] retvalue = this.ToBytes();
-            return retvalue;
+            return this.ToBytes();
         }
 
         internal long ValidateResponse(DataUnitReceive resUnit)
@@ -59,7 +57,7 @@ namespace Solnolor.Net.Protocol
                 ErrorHandler.ErrorCodeHandler.ErrorHandler_AddError(ErrorHandler.ErrorCode.E_Protocol_Exchange_RndErr);
                 return 4;
             }
-            if (resUnit.CmdError != 0)
+            if (resUnit.CmdError != Definition.KeyDefinition.KEY_OPERATION_OK)
             {
                 RecordKeyError(resUnit.CmdError);
                 return 5;
