@@ -230,7 +230,7 @@ namespace UsbKeyUpdater
 			bool bUpdateControls = false;
 			bool bRetrieveDongleStatus = false;
 			long lDongleCount = Information.UBound(oDongles) + 1L;
-			long lDongleHardwareID = default(long);
+			long lDongleHardwareID = 0L;
 			
 			if (lDongleCount == 1L) {
 				m_oDongle = oDongles[0];
@@ -291,7 +291,7 @@ namespace UsbKeyUpdater
 		void RetrieveDongleStatusCompleteCallback(object State, ApiResponse<DongleStatusResponse> Response)
 		{
 			if (Response.Error != null) {  //something failed, for example could not connect to the server
-				if ((Interaction.MsgBox("Could not retrieve the status of your USB license key: " + Response.Error.Message + "\r\n\r\nPlease make sure this computer is connected to the internet and your firewall allows this program to access the internet.", MsgBoxStyle.RetryCancel, PROGRAM_NAME) == Constants.vbRetry)) {
+				if (Interaction.MsgBox("Could not retrieve the status of your USB license key: " + Response.Error.Message + "\r\n\r\nPlease make sure this computer is connected to the internet and your firewall allows this program to access the internet.", MsgBoxStyle.RetryCancel, PROGRAM_NAME) == Constants.vbRetry) {
 					RetrieveDongleStatus();
 					return;
 				} else {
@@ -299,7 +299,7 @@ namespace UsbKeyUpdater
 				}
 			} else {
 				if (Response.Response != null && !string.IsNullOrEmpty(Response.Response.Error)) { //something failed, for example invalid hardware id
-					if ((Interaction.MsgBox("Could not retrieve the status of your USB license key: " + Response.Response.Error, MsgBoxStyle.RetryCancel, PROGRAM_NAME) == Constants.vbRetry)) {
+					if (Interaction.MsgBox("Could not retrieve the status of your USB license key: " + Response.Response.Error, MsgBoxStyle.RetryCancel, PROGRAM_NAME) == Constants.vbRetry) {
 						RetrieveDongleStatus();
 						return;
 					} else {
@@ -471,14 +471,14 @@ namespace UsbKeyUpdater
 		void RetrieveDonglePasswordsCompleteCallback(object State, ApiResponse<DonglePasswordsResponse> Response)
 		{
 			if (Response.Error != null) {
-				if ((Interaction.MsgBox("Could not retrieve updates for your USB license key: " + Response.Error.Message + "\r\n\r\nPlease make sure this computer is connected to the internet and your firewall allows this program to access the internet.", MsgBoxStyle.RetryCancel, PROGRAM_NAME) == Constants.vbRetry)) {
+				if (Interaction.MsgBox("Could not retrieve updates for your USB license key: " + Response.Error.Message + "\r\n\r\nPlease make sure this computer is connected to the internet and your firewall allows this program to access the internet.", MsgBoxStyle.RetryCancel, PROGRAM_NAME) == Constants.vbRetry) {
 					RetrieveDonglePasswords();
 					return;
 				} else {
 					m_lDongleStatus = DongleStatusEnum.RetrievePasswordsFailed;
 				}
 			} else if (Response.Response != null && !string.IsNullOrEmpty(Response.Response.Error)) {
-				if ((Interaction.MsgBox("Could not retrieve updates for your USB license key: " + Response.Response.Error, MsgBoxStyle.RetryCancel, PROGRAM_NAME) == Constants.vbRetry)) {
+				if (Interaction.MsgBox("Could not retrieve updates for your USB license key: " + Response.Response.Error, MsgBoxStyle.RetryCancel, PROGRAM_NAME) == Constants.vbRetry) {
 					RetrieveDonglePasswords();
 					return;
 				} else {
@@ -568,7 +568,7 @@ namespace UsbKeyUpdater
 		void ActivateConfirmActivationEmailCompleteCallback(object State, ApiResponse<DongleActivateConfirmActivationEmailResponse> Response)
 		{
 			if (Response.Error != null) {
-				if ((Interaction.MsgBox("Could not activate your USB license key: " + Response.Error.Message + "\r\n\r\nPlease make sure this computer is connected to the internet and your firewall allows this program to access the internet.", MsgBoxStyle.RetryCancel, PROGRAM_NAME) == Constants.vbRetry)) {
+				if (Interaction.MsgBox("Could not activate your USB license key: " + Response.Error.Message + "\r\n\r\nPlease make sure this computer is connected to the internet and your firewall allows this program to access the internet.", MsgBoxStyle.RetryCancel, PROGRAM_NAME) == Constants.vbRetry) {
 					ActivateKeyConfirmActivationEmail();
 					return;
 				} else {
@@ -646,47 +646,43 @@ namespace UsbKeyUpdater
 			var oRequest = WebRequest.Create(ApiUrl + Url);
 			
 			oRequest.Method = HttpVerb;
-			if (m_sUsername != "" || m_sPassword != "") { oRequest.Credentials = new NetworkCredential(m_sUsername, m_sPassword) as ICredentials; }
+			if (m_sUsername != "" || m_sPassword != "") { oRequest.Credentials = new NetworkCredential(m_sUsername, m_sPassword); }
 			oRequest.ContentType = "application/json";
 			
 			string responseString;
 			
-			try {
-				if (Payload != null) {
-					// send request JSON
-					try {
-						oRequestStream = oRequest.GetRequestStream();
-						oRequestWriter = new StreamWriter(oRequestStream);
-						
-						oRequestWriter.Write(JsonConvert.SerializeObject(Payload));
-					} catch (WebException oError) {
-						return new ApiResponse<ResponseType>(oError);
-					} catch (IOException) {
-						return new ApiResponse<ResponseType>(new WebException("Unable to send data."));
-					} finally {
-						if (oRequestWriter != null) { oRequestWriter.Close(); }
-						if (oRequestStream != null) { oRequestStream.Close(); }
-					}
-				}
-				
-				// get response JSON
+			if (Payload != null) {
+				// send request JSON
 				try {
-					oResponse = (HttpWebResponse) oRequest.GetResponse();
-					oResponseStream = oResponse.GetResponseStream();
-					oResponseReader = new StreamReader(oResponseStream);
+					oRequestStream = oRequest.GetRequestStream();
+					oRequestWriter = new StreamWriter(oRequestStream);
 					
-					responseString = oResponseReader.ReadToEnd();
+					oRequestWriter.Write(JsonConvert.SerializeObject(Payload));
 				} catch (WebException oError) {
 					return new ApiResponse<ResponseType>(oError);
 				} catch (IOException) {
-					return new ApiResponse<ResponseType>(new WebException("Unable to read data."));
+					return new ApiResponse<ResponseType>(new WebException("Unable to send data."));
 				} finally {
-					if (oResponseReader != null) { oResponseReader.Close(); }
-					if (oResponseStream != null) { oResponseStream.Close(); }
-					if (oResponse != null) { oResponse.Close(); }
+					if (oRequestWriter != null) { oRequestWriter.Close(); }
+					if (oRequestStream != null) { oRequestStream.Close(); }
 				}
-			} finally {
+			}
+			
+			// get response JSON
+			try {
+				oResponse = (HttpWebResponse) oRequest.GetResponse();
+				oResponseStream = oResponse.GetResponseStream();
+				oResponseReader = new StreamReader(oResponseStream);
 				
+				responseString = oResponseReader.ReadToEnd();
+			} catch (WebException oError) {
+				return new ApiResponse<ResponseType>(oError);
+			} catch (IOException) {
+				return new ApiResponse<ResponseType>(new WebException("Unable to read data."));
+			} finally {
+				if (oResponseReader != null) { oResponseReader.Close(); }
+				if (oResponseStream != null) { oResponseStream.Close(); }
+				if (oResponse != null) { oResponse.Close(); }
 			}
 			
 			try {
